@@ -21,11 +21,11 @@ namespace BrameNix.CoasterCreator
         public Material buttonMaterial;
         public Material accentMaterial;
 
-        [Tooltip("The poke point counts as touching within this distance in front of the surface, in meters.")]
-        [Min(0f)] public float touchDistance = 0.003f;
-
         [Tooltip("After a touch, the poke point must pull back this far before it can press again, in meters.")]
         [Min(0f)] public float releaseDistance = 0.01f;
+
+        /// <summary>The poke point counts as touching within this distance in front of the surface, in meters.</summary>
+        const float k_TouchDistance = 0.003f;
 
         /// <summary>Font size units to meters for the panel's text.</summary>
         protected const float k_MetersPerPoint = 0.1f;
@@ -115,8 +115,8 @@ namespace BrameNix.CoasterCreator
             return true;
         }
 
-        /// <summary>Whether the tip touches the surface: within touchDistance in front, and not yet past releaseDistance behind it.</summary>
-        protected bool AtSurface(Vector3 tip) => tip.z >= -touchDistance && tip.z <= releaseDistance;
+        /// <summary>Whether the tip touches the surface: within k_TouchDistance in front, and not yet past releaseDistance behind it.</summary>
+        protected bool AtSurface(Vector3 tip) => tip.z >= -k_TouchDistance && tip.z <= releaseDistance;
 
         /// <summary>Whether the tip lies over the rectangle, ignoring its depth.</summary>
         protected static bool Inside(Vector3 tip, Vector2 center, Vector2 size) =>

@@ -61,11 +61,10 @@ namespace BrameNix.CoasterCreator
         public string name;
         public SettingRange speed;
         public SettingRange force;
-        public bool constrained;
         public float minPitch;
         public float maxPitch;
 
-        public bool Constrained => constrained;
+        public bool Constrained { get; set; }
         public bool HasSettings => speed.Exists || force.Exists;
     }
 
@@ -82,15 +81,15 @@ namespace BrameNix.CoasterCreator
             new SegmentTypeInfo { name = "Track" },
             // Holds the train at a crawl up the climb.
             new SegmentTypeInfo { name = "Chain lift", speed = new SettingRange(1f, 8f, 3f),
-                constrained = true, minPitch = 10f, maxPitch = 50f },
+                Constrained = true, minPitch = 10f, maxPitch = 50f },
             // Slows a train arriving at launch speed (9.6 m/s full-scale) down to its speed.
             new SegmentTypeInfo { name = "Brakes", speed = new SettingRange(0f, 10f, 2f), force = new SettingRange(1f, 40f, 20f),
-                constrained = true },
+                Constrained = true },
             new SegmentTypeInfo { name = "Friction wheels", speed = new SettingRange(0f, 10f, 4f), force = new SettingRange(1f, 20f, 8f),
-                constrained = true, minPitch = -5f, maxPitch = 5f },
+                Constrained = true, minPitch = -5f, maxPitch = 5f },
             // Pushes the train well past launch speed.
             new SegmentTypeInfo { name = "Launch", speed = new SettingRange(5f, 30f, 16f), force = new SettingRange(5f, 60f, 25f),
-                constrained = true, maxPitch = 20f },
+                Constrained = true, maxPitch = 20f },
         };
 
         public static SegmentTypeInfo Get(SegmentType type) => k_Table[(int)type];

@@ -11,18 +11,11 @@ namespace Unity.Mathematics
 
         public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static float3 operator /(float3 a, float3 b) => new float3(a.x / b.x, a.y / b.y, a.z / b.z);
-        public static float3 operator +(float3 a, float b) => new float3(a.x + b, a.y + b, a.z + b);
-        public static float3 operator -(float3 a, float b) => new float3(a.x - b, a.y - b, a.z - b);
         public static float3 operator *(float3 a, float b) => new float3(a.x * b, a.y * b, a.z * b);
         public static float3 operator *(float a, float3 b) => new float3(a * b.x, a * b.y, a * b.z);
-        public static float3 operator /(float3 a, float b) => new float3(a.x / b, a.y / b, a.z / b);
         public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
 
         public static implicit operator UnityEngine.Vector3(float3 v) => new UnityEngine.Vector3 { x = v.x, y = v.y, z = v.z };
         public static implicit operator float3(UnityEngine.Vector3 v) => new float3(v.x, v.y, v.z);
-
-        public override string ToString() => $"float3({x}f, {y}f, {z}f)";
     }
 }

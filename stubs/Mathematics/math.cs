@@ -14,16 +14,6 @@ namespace Unity.Mathematics
         /// <summary>Unit vector; like the real one, zero in gives NaN out.</summary>
         public static float3 normalize(float3 v) => v * (1f / MathF.Sqrt(dot(v, v)));
 
-        /// <summary>Unit vector, or <paramref name="defaultvalue"/> when v is too short to have a direction.</summary>
-        public static float3 normalizesafe(float3 v, float3 defaultvalue = default)
-        {
-            float lsq = dot(v, v);
-            return lsq > 1.17549435e-38f ? v * (1f / MathF.Sqrt(lsq)) : defaultvalue;
-        }
-
-        public static float lerp(float a, float b, float t) => a + (b - a) * t;
-        public static float3 lerp(float3 a, float3 b, float t) => a + (b - a) * t;
-
         public static float dot(quaternion a, quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
         public static quaternion normalize(quaternion q)

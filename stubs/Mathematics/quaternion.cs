@@ -13,7 +13,5 @@ namespace Unity.Mathematics
 
         public static implicit operator UnityEngine.Quaternion(quaternion q) => new UnityEngine.Quaternion { x = q.x, y = q.y, z = q.z, w = q.w };
         public static implicit operator quaternion(UnityEngine.Quaternion q) => new quaternion(q.x, q.y, q.z, q.w);
-
-        public override string ToString() => $"quaternion({x}f, {y}f, {z}f, {w}f)";
     }
 }

@@ -5,10 +5,7 @@ namespace TMPro
 {
     public enum TextAlignmentOptions
     {
-        Left, Center, Right, Justified,
-        TopLeft, Top, TopRight,
-        MidlineLeft, Midline, MidlineRight,
-        BottomLeft, Bottom, BottomRight
+        Left, Center, Right
     }
 
     /// <summary>Base of the text components: what the text says and how it is drawn.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Collider, SphereCollider, BoxCollider and MeshCollider: shapes for ClosestPoint (world
+// Stand-in for UnityEngine's Collider, SphereCollider and MeshCollider: shapes for ClosestPoint (world
 // space) only; there is no physics engine.
 namespace UnityEngine;
 
@@ -21,7 +21,6 @@ public class SphereCollider : Collider
     [SerializeField] Vector3 m_Center;
     [SerializeField] float m_Radius = 0.5f;
 
-    public Vector3 center { get => m_Center; set => m_Center = value; }
     public float radius { get => m_Radius; set => m_Radius = value; }
 
     /// <summary>The radius grows with the largest component of the lossy scale.</summary>
@@ -31,16 +30,6 @@ public class SphereCollider : Collider
         float r = m_Radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z));
         return d.sqrMagnitude <= r * r ? position : c + d.normalized * r;
     }
-}
-
-public class BoxCollider : Collider
-{
-    [SerializeField] Vector3 m_Center;
-    [SerializeField] Vector3 m_Size = Vector3.one;
-
-    public Vector3 center { get => m_Center; set => m_Center = value; }
-    public Vector3 size { get => m_Size; set => m_Size = value; }
-    public override Vector3 ClosestPoint(Vector3 position) => ClosestOnBox(transform, new Bounds(m_Center, m_Size), position);
 }
 
 /// <summary>Stands in for its mesh by the mesh's bounds box.</summary>

@@ -1,7 +1,5 @@
 // Stand-in for UnityEngine's Component, Behaviour and MonoBehaviour: a part of a GameObject; Behaviour adds
 // enabled (toggling OnEnable/OnDisable); MonoBehaviour gets the script messages through Engine.
-using System;
-
 namespace UnityEngine;
 
 public class Component : Object
@@ -11,16 +9,12 @@ public class Component : Object
 
     public GameObject gameObject => m_GameObject;
     public Transform transform => m_GameObject?.transform;
-    public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
-    public bool CompareTag(string tag) => m_GameObject.tag == tag;
     internal override string GetName() => m_GameObject != null ? m_GameObject.name : "";
     internal override void SetName(string value) { if (m_GameObject != null) m_GameObject.name = value; }
 
-    public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
     public T GetComponent<T>() => m_GameObject.GetComponent<T>();
     public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
     public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-    public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
     public T GetComponentInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentInParent<T>(includeInactive);
 

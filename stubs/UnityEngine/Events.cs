@@ -1,11 +1,10 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners only. Invoke walks a
+// Stand-in for UnityEngine.Events: UnityAction<T0> and UnityEvent<T0> with runtime listeners only. Invoke walks a
 // copy of the listeners, so a listener may add or remove itself (or others) while it runs.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events;
 
-public delegate void UnityAction();
 public delegate void UnityAction<T0>(T0 arg0);
 
 [Serializable]
@@ -17,15 +16,6 @@ public abstract class UnityEventBase
     protected void AddCall(Delegate call) { if (call != null) m_Calls.Add(call); }
     protected void RemoveCall(Delegate call) => m_Calls.RemoveAll(c => c.Equals(call));
     protected Delegate[] GetCalls() => m_Calls.ToArray();
-    public void RemoveAllListeners() => m_Calls.Clear();
-}
-
-[Serializable]
-public class UnityEvent : UnityEventBase
-{
-    public void AddListener(UnityAction call) => AddCall(call);
-    public void RemoveListener(UnityAction call) => RemoveCall(call);
-    public void Invoke() { foreach (UnityAction call in GetCalls()) call(); }
 }
 
 [Serializable]

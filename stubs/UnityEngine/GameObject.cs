@@ -17,17 +17,14 @@ public sealed class GameObject : Object
 
     public GameObject() : this("New Game Object") { }
     public GameObject(string name) : this(typeof(Transform), name) { }
-    public GameObject(string name, params Type[] components) : this(name) { foreach (Type type in components) AddComponent(type); }
 
     GameObject(Type transformType, string name) { this.name = name; s_All.Add(this); m_Transform = (Transform)Attach(transformType); }
 
     internal static GameObject Create(string name, Type transformType) => new GameObject(transformType, name);
 
-    public GameObject gameObject => this;
     public Transform transform => m_Transform;
     public int layer { get; set; }
     public string tag { get; set; } = "Untagged";
-    public bool CompareTag(string tag) => this.tag == tag;
     public bool activeSelf => m_ActiveSelf;
 
     public bool activeInHierarchy
@@ -116,8 +113,6 @@ public sealed class GameObject : Object
         Gather(this, list, includeInactive);
         return list.ToArray();
     }
-
-    public T GetComponentInChildren<T>(bool includeInactive = false) { T[] all = GetComponentsInChildren<T>(includeInactive); return all.Length > 0 ? all[0] : default; }
 
     static void Gather<T>(GameObject go, List<T> list, bool includeInactive)
     {

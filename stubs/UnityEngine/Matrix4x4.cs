@@ -28,7 +28,6 @@ public struct Matrix4x4
     }
 
     public static Matrix4x4 zero => default;
-    public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
     public static Matrix4x4 TRS(Vector3 position, Quaternion rotation, Vector3 scale) => new Matrix4x4(
         rotation * Vector3.right * scale.x, rotation * Vector3.up * scale.y, rotation * Vector3.forward * scale.z,
@@ -36,7 +35,6 @@ public struct Matrix4x4
 
     public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
     public void SetColumn(int index, Vector4 c) { this[0, index] = c.x; this[1, index] = c.y; this[2, index] = c.z; this[3, index] = c.w; }
-    public Vector3 GetPosition() => new Vector3(m03, m13, m23);
 
     /// <summary>Gauss-Jordan inverse; the zero matrix when singular.</summary>
     public Matrix4x4 inverse
@@ -78,14 +76,6 @@ public struct Matrix4x4
             for (int c = 0; c < 4; c++)
                 m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
         return m;
-    }
-
-    /// <summary>Full projective transform of a point (divides by w).</summary>
-    public Vector3 MultiplyPoint(Vector3 p)
-    {
-        float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-        Vector3 v = MultiplyPoint3x4(p);
-        return w != 0f ? v / w : v;
     }
 
     public Vector3 MultiplyPoint3x4(Vector3 p) => MultiplyVector(p) + new Vector3(m03, m13, m23);

@@ -20,7 +20,6 @@ public sealed class Mesh : Object
 
     public int vertexCount => m_Vertices.Count;
     public Vector3[] vertices { get => m_Vertices.ToArray(); set => m_Vertices = new List<Vector3>(value); }
-    public Vector3[] normals { get => m_Normals.ToArray(); set => m_Normals = new List<Vector3>(value); }
     public void SetVertices(List<Vector3> inVertices) => m_Vertices = new List<Vector3>(inVertices);
     public void SetNormals(List<Vector3> inNormals) => m_Normals = new List<Vector3>(inNormals);
 
@@ -48,18 +47,6 @@ public sealed class Mesh : Object
 
     public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
     public uint GetIndexCount(int submesh) => (uint)m_SubMeshes[submesh].Length;
-
-    /// <summary>Every submesh's triangles in order; setting makes it a single submesh.</summary>
-    public int[] triangles
-    {
-        get
-        {
-            var all = new List<int>();
-            foreach (int[] t in m_SubMeshes) all.AddRange(t);
-            return all.ToArray();
-        }
-        set { subMeshCount = 1; SetTriangles(value, 0); }
-    }
 
     public void RecalculateBounds()
     {

@@ -8,8 +8,7 @@ using System.Reflection;
 namespace UnityEngine;
 
 [Flags]
-public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
-public enum FindObjectsSortMode { None, InstanceID }
+public enum HideFlags { DontSave = 52 }
 
 public class Object
 {
@@ -27,7 +26,6 @@ public class Object
     public override string ToString() => Alive(this) ? name + " (" + GetType().FullName + ")" : "null";
 
     internal static bool Alive(Object o) => (object)o != null && !o.m_Destroyed;
-    public static implicit operator bool(Object o) => Alive(o);
     public static bool operator ==(Object a, Object b) => Alive(a) && Alive(b) ? ReferenceEquals(a, b) : Alive(a) == Alive(b);
     public static bool operator !=(Object a, Object b) => !(a == b);
     // Null-equality as ==; otherwise identity, so collections never confuse two destroyed objects.
@@ -48,8 +46,6 @@ public class Object
         s_Pending.Clear();
     }
 
-    public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>();
-
     /// <summary>GameObjects or components of type T on GameObjects active in the hierarchy, in creation order.</summary>
     public static T[] FindObjectsByType<T>() where T : Object
     {
@@ -64,7 +60,6 @@ public class Object
         return result.ToArray();
     }
 
-    public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, true, null);
     public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = false) where T : Object =>
         (T)Clone(original, parent, worldPositionStays, null);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object =>

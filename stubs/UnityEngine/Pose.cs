@@ -10,8 +10,6 @@ public struct Pose
     public Quaternion rotation;
 
     public Pose(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-    public static Pose identity => new Pose(Vector3.zero, Quaternion.identity);
-    public override string ToString() => "(" + position + ", " + rotation + ")";
 }
 
 [Serializable]
@@ -20,7 +18,6 @@ public struct Bounds
     public Vector3 center, extents;
 
     public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-    public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
     public Vector3 min => center - extents;
     public Vector3 max => center + extents;
     public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }

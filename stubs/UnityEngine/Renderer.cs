@@ -9,8 +9,6 @@ public class MeshFilter : Component
     [SerializeField] Mesh m_Mesh;
 
     public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-    /// <summary>The same mesh as sharedMesh (no per-filter copy); a new empty one if there is none.</summary>
-    public Mesh mesh { get => m_Mesh != null ? m_Mesh : m_Mesh = new Mesh(); set => m_Mesh = value; }
 }
 
 public class Renderer : Component
@@ -19,30 +17,15 @@ public class Renderer : Component
     [SerializeField] Material[] m_Materials = new Material[0];
     [SerializeField] ShadowCastingMode m_CastShadows = ShadowCastingMode.On;
     [SerializeField] bool m_ReceiveShadows = true;
-    Material m_Instance;
 
     public bool enabled { get => m_Enabled; set => m_Enabled = value; }
     public ShadowCastingMode shadowCastingMode { get => m_CastShadows; set => m_CastShadows = value; }
     public bool receiveShadows { get => m_ReceiveShadows; set => m_ReceiveShadows = value; }
-    public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])value.Clone(); }
 
     public Material sharedMaterial
     {
         get => m_Materials.Length > 0 ? m_Materials[0] : null;
         set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; }
-    }
-
-    /// <summary>This renderer's own copy of the shared material, made on first use as Unity does.</summary>
-    public Material material
-    {
-        get
-        {
-            Material shared = sharedMaterial;
-            if (shared != null && !ReferenceEquals(shared, m_Instance))
-                sharedMaterial = m_Instance = new Material(shared) { name = shared.name + " (Instance)" };
-            return sharedMaterial;
-        }
-        set => sharedMaterial = value;
     }
 }
 

@@ -2,4 +2,4 @@
 namespace UnityEngine.Rendering;
 
 public enum IndexFormat { UInt16, UInt32 }
-public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+public enum ShadowCastingMode { Off, On }

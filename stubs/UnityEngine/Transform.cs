@@ -16,8 +16,6 @@ public class Transform : Component
     public Vector3 localScale { get; set; } = Vector3.one;
 
     public Transform parent { get => m_Parent; set => SetParent(value, true); }
-    public int childCount => m_Children.Count;
-    public Transform GetChild(int index) => m_Children[index];
 
     /// <summary>A direct child by name, or a path of names separated by '/'.</summary>
     public Transform Find(string name)
@@ -35,8 +33,6 @@ public class Transform : Component
             if (ReferenceEquals(t, parent)) return true;
         return false;
     }
-
-    public void SetParent(Transform parent) => SetParent(parent, true);
 
     public void SetParent(Transform parent, bool worldPositionStays)
     {
@@ -77,10 +73,7 @@ public class Transform : Component
 
     public Vector3 lossyScale => m_Parent == null ? localScale : Vector3.Scale(m_Parent.lossyScale, localScale);
     public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-    public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
     public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-    public Vector3 right => rotation * Vector3.right;
-    public Vector3 up => rotation * Vector3.up;
 
     public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
@@ -92,9 +85,6 @@ public class Transform : Component
     public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
     public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);
     public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-    public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-    public Vector3 TransformVector(Vector3 vector) => localToWorldMatrix.MultiplyVector(vector);
-    public Vector3 InverseTransformVector(Vector3 vector) => worldToLocalMatrix.MultiplyVector(vector);
 }
 
 public class RectTransform : Transform

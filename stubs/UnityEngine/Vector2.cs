@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Vector2 (with the implicit conversions to and from Vector3) and Vector4 (matrix columns).
+// Stand-in for UnityEngine's Vector2 and Vector4 (matrix columns).
 using System;
 
 namespace UnityEngine;
@@ -10,38 +10,17 @@ public struct Vector2
 
     public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-    public float this[int i]
-    {
-        get => i switch { 0 => x, 1 => y, _ => throw new IndexOutOfRangeException("Invalid Vector2 index") };
-        set { if (i == 0) x = value; else if (i == 1) y = value; else throw new IndexOutOfRangeException("Invalid Vector2 index"); }
-    }
-
     public static Vector2 zero => new Vector2(0f, 0f);
     public static Vector2 one => new Vector2(1f, 1f);
-    public static Vector2 up => new Vector2(0f, 1f);
-    public static Vector2 right => new Vector2(1f, 0f);
 
     public float sqrMagnitude => x * x + y * y;
     public float magnitude => (float)Math.Sqrt(sqrMagnitude);
     public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
-    public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-    public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-    public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
     public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-    public static Vector2 operator *(float d, Vector2 a) => a * d;
     public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-    public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
-    public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
-    public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-    public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
-
-    public override bool Equals(object other) => other is Vector2 v && x == v.x && y == v.y;
-    public override int GetHashCode() => HashCode.Combine(x, y);
-    public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2})");
 }
 
 [Serializable]
@@ -58,5 +37,4 @@ public struct Vector4
 
     public override bool Equals(object other) => other is Vector4 v && x == v.x && y == v.y && z == v.z && w == v.w;
     public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-    public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2}, {w:F2})");
 }

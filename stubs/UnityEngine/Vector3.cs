@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Vector3: a 3D vector in Unity's left-handed space (y up, z forward), with Unity's
-// approximate == and "(0.00, 1.00, 2.00)" formatting.
+// "(0.00, 1.00, 2.00)" formatting.
 using System;
 
 namespace UnityEngine;
@@ -10,19 +10,11 @@ public struct Vector3
     public float x, y, z;
 
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-    public Vector3(float x, float y) : this(x, y, 0f) { }
-
-    public float this[int i]
-    {
-        get => i switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index") };
-        set { if (i == 0) x = value; else if (i == 1) y = value; else if (i == 2) z = value; else throw new IndexOutOfRangeException("Invalid Vector3 index"); }
-    }
 
     public static Vector3 zero => new Vector3(0f, 0f, 0f);
     public static Vector3 one => new Vector3(1f, 1f, 1f);
     public static Vector3 up => new Vector3(0f, 1f, 0f);
     public static Vector3 down => new Vector3(0f, -1f, 0f);
-    public static Vector3 left => new Vector3(-1f, 0f, 0f);
     public static Vector3 right => new Vector3(1f, 0f, 0f);
     public static Vector3 forward => new Vector3(0f, 0f, 1f);
     public static Vector3 back => new Vector3(0f, 0f, -1f);
@@ -30,7 +22,6 @@ public struct Vector3
     public float sqrMagnitude => x * x + y * y + z * z;
     public float magnitude => (float)Math.Sqrt(sqrMagnitude);
     public Vector3 normalized => Normalize(this);
-    public void Normalize() => this = Normalize(this);
     public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > 1e-5f ? v / m : zero; }
 
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
@@ -39,22 +30,6 @@ public struct Vector3
     public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
     public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
     public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
-
-    public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-    {
-        Vector3 delta = target - current;
-        float d = delta.magnitude;
-        return d == 0f || (maxDistanceDelta >= 0f && d <= maxDistanceDelta) ? target : current + delta / d * maxDistanceDelta;
-    }
-
-    public static Vector3 Project(Vector3 v, Vector3 onNormal)
-    {
-        float sqr = onNormal.sqrMagnitude;
-        return sqr < Mathf.Epsilon ? zero : onNormal * (Dot(v, onNormal) / sqr);
-    }
-
-    public static Vector3 ProjectOnPlane(Vector3 v, Vector3 planeNormal) => v - Project(v, planeNormal);
 
     /// <summary>Unsigned angle in degrees; 0 when either vector is (nearly) zero.</summary>
     public static float Angle(Vector3 from, Vector3 to)
@@ -69,10 +44,6 @@ public struct Vector3
     public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
     public static Vector3 operator *(float d, Vector3 a) => a * d;
     public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-    public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
-    public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
-    public override bool Equals(object other) => other is Vector3 v && x == v.x && y == v.y && z == v.z;
-    public override int GetHashCode() => HashCode.Combine(x, y, z);
     public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2})");
 }

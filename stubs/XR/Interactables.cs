@@ -7,19 +7,16 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactables
 {
     public interface IXRInteractable
     {
-        Transform transform { get; }
     }
 
     public interface IXRHoverInteractable : IXRInteractable
     {
-        bool isHovered { get; }
         List<IXRHoverInteractor> interactorsHovering { get; }
         bool IsHoverableBy(IXRHoverInteractor interactor);
     }
 
     public interface IXRSelectInteractable : IXRInteractable
     {
-        bool isSelected { get; }
         List<IXRSelectInteractor> interactorsSelecting { get; }
         bool IsSelectableBy(IXRSelectInteractor interactor);
     }

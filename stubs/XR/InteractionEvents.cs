@@ -6,7 +6,7 @@ namespace UnityEngine.XR.Interaction.Toolkit
 {
     public static class XRInteractionUpdateOrder
     {
-        public enum UpdatePhase { Fixed, Dynamic, Late, OnBeforeRender }
+        public enum UpdatePhase { Dynamic }
     }
 
     public abstract class BaseInteractionEventArgs

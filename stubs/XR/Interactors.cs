@@ -3,7 +3,7 @@
 // Host API:
 //   ray:      interactor.SetValidTargets(a, b, ...) says what the interactor points at, nearest
 //             first (none: no arguments); GetValidTargets reports them, skipping any that are
-//             destroyed or inactive. ClearValidTargets() empties it.
+//             destroyed or inactive.
 //   hand:     move interactor.attachTransform (defaults to the interactor's own transform).
 //   buttons:  activateInput.SetPerformed(bool) (trigger), selectInput.SetPerformed(bool) (grab).
 //   hover, select, release: through XRInteractionManager (see there).
@@ -15,22 +15,18 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactors
 {
     public interface IXRInteractor
     {
-        Transform transform { get; }
         Transform GetAttachTransform(IXRInteractable interactable);
-        void GetValidTargets(List<IXRInteractable> targets);
     }
 
     public interface IXRHoverInteractor : IXRInteractor
     {
         bool isHoverActive { get; }
-        bool hasHover { get; }
         List<IXRHoverInteractable> interactablesHovered { get; }
     }
 
     public interface IXRSelectInteractor : IXRInteractor
     {
         bool isSelectActive { get; }
-        bool hasSelection { get; }
         List<IXRSelectInteractable> interactablesSelected { get; }
     }
 
@@ -59,7 +55,6 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactors
         public List<IXRHoverInteractable> interactablesHovered { get; } = new List<IXRHoverInteractable>();
         public List<IXRSelectInteractable> interactablesSelected { get; } = new List<IXRSelectInteractable>();
 
-        public bool hasHover => interactablesHovered.Count > 0;
         public bool hasSelection => interactablesSelected.Count > 0;
 
         public virtual Transform GetAttachTransform(IXRInteractable interactable) => attachTransform;
@@ -71,8 +66,6 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactors
             foreach (var target in targets)
                 if (target != null) m_ValidTargets.Add(target);
         }
-
-        public void ClearValidTargets() => m_ValidTargets.Clear();
 
         /// <summary>Fills the list (cleared first) with the live targets the host set.</summary>
         public virtual void GetValidTargets(List<IXRInteractable> targets)

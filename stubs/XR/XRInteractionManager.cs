@@ -5,8 +5,7 @@
 //   select:   manager.SelectEnter(interactor, interactable)  (refused, silently, when the interactor's
 //             allowSelect is false, the interactable's IsSelectableBy says no, or either is
 //             inactive/destroyed; a new selector takes the interactable from the previous one)
-//   release:  manager.SelectExit(interactor, interactable), or CancelInteractorSelection(interactor)
-//             / CancelInteractableSelection(interactable) (and the Hover equivalents)
+//   release:  manager.SelectExit(interactor, interactable)
 //   ray:      interactor.SetValidTargets(a, b, ...)  (what GetValidTargets reports; see XRBaseInteractor)
 //   buttons:  input.activateInput.SetPerformed(true/false), input.selectInput.SetPerformed(true/false)
 //   hand:     move interactor.attachTransform (or the interactor's own transform), then Engine.Step.
@@ -59,30 +58,6 @@ namespace UnityEngine.XR.Interaction.Toolkit
 
         public void SelectExit(IXRSelectInteractor interactor, IXRSelectInteractable interactable)
             => DoSelectExit(this, interactor, interactable);
-
-        public void CancelInteractorHover(IXRHoverInteractor interactor)
-        {
-            foreach (var interactable in interactor.interactablesHovered.ToArray())
-                DoHoverExit(this, interactor, interactable);
-        }
-
-        public void CancelInteractableHover(IXRHoverInteractable interactable)
-        {
-            foreach (var interactor in interactable.interactorsHovering.ToArray())
-                DoHoverExit(this, interactor, interactable);
-        }
-
-        public void CancelInteractorSelection(IXRSelectInteractor interactor)
-        {
-            foreach (var interactable in interactor.interactablesSelected.ToArray())
-                DoSelectExit(this, interactor, interactable);
-        }
-
-        public void CancelInteractableSelection(IXRSelectInteractable interactable)
-        {
-            foreach (var interactor in interactable.interactorsSelecting.ToArray())
-                DoSelectExit(this, interactor, interactable);
-        }
 
         protected virtual void Update()
         {
