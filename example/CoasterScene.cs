@@ -163,7 +163,7 @@ namespace BrameNix.CoasterCreator.Example
             return true;
         }
 
-        void PullTrigger()
+        public void PullTrigger()
         {
             hand.activateInput.SetPerformed(true);
             Step();

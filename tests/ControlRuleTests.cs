@@ -7,14 +7,6 @@ namespace BrameNix.CoasterCreator.Tests
 {
     public class ControlRuleTests
     {
-        static void PullTrigger(CoasterScene scene)
-        {
-            scene.hand.activateInput.SetPerformed(true);
-            scene.Step();
-            scene.hand.activateInput.SetPerformed(false);
-            scene.Step();
-        }
-
         static Transform Content(Component panel) => panel.transform.Find("Content");
 
         [Fact]
@@ -26,12 +18,12 @@ namespace BrameNix.CoasterCreator.Tests
             button.Pressed += () => presses++;
             scene.manager.HoverEnter(scene.hand, button.GetComponent<XRSimpleInteractable>());
 
-            PullTrigger(scene);
-            PullTrigger(scene);
+            scene.PullTrigger();
+            scene.PullTrigger();
             Assert.Equal(1, presses);
 
             scene.Wait(button.pressCooldown);
-            PullTrigger(scene);
+            scene.PullTrigger();
             Assert.Equal(2, presses);
         }
 
