@@ -38,9 +38,7 @@ namespace BrameNix.CoasterCreator
 
         protected virtual void Awake()
         {
-            Content = new GameObject("Content").transform;
-            Content.gameObject.layer = gameObject.layer;
-            Content.SetParent(transform, false);
+            Content = CreateChild(transform, "Content").transform;
         }
 
         protected virtual void LateUpdate()
@@ -52,37 +50,36 @@ namespace BrameNix.CoasterCreator
         /// <summary>A rectangle facing the viewer, z meters in front of the panel.</summary>
         protected Transform CreateQuad(Transform parent, string name, Vector2 center, Vector2 size, float z, Material material)
         {
-            var builder = new MeshBuilder();
+            var shape = new MeshBuilder();
             Vector2 half = size * 0.5f;
-            builder.AddFlatQuad(new Vector3(-half.x, -half.y, 0f), new Vector3(half.x, -half.y, 0f),
+            shape.AddFlatQuad(new Vector3(-half.x, -half.y, 0f), new Vector3(half.x, -half.y, 0f),
                 new Vector3(half.x, half.y, 0f), new Vector3(-half.x, half.y, 0f), Vector3.back);
-            return CreatePart(parent, name, new Vector3(center.x, center.y, -z), builder, material);
+            return CreatePart(parent, name, new Vector3(center.x, center.y, -z), shape, material);
         }
 
         /// <summary>A round disc facing the viewer, z meters in front of the panel.</summary>
         protected Transform CreateDot(Transform parent, string name, float diameter, float z, Material material)
         {
             const int sides = 16;
-            var builder = new MeshBuilder();
-            int middle = builder.AddVertex(Vector3.zero, Vector3.back);
+            var shape = new MeshBuilder();
+            int middle = shape.AddVertex(Vector3.zero, Vector3.back);
             for (int i = 0; i < sides; i++)
             {
                 float angle = 2f * Mathf.PI * i / sides;
-                builder.AddVertex(new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * (diameter * 0.5f), Vector3.back);
+                shape.AddVertex(new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * (diameter * 0.5f), Vector3.back);
             }
             for (int i = 0; i < sides; i++)
-                builder.AddTriangle(middle, middle + 1 + i, middle + 1 + (i + 1) % sides, Vector3.back);
-            return CreatePart(parent, name, new Vector3(0f, 0f, -z), builder, material);
+                shape.AddTriangle(middle, middle + 1 + i, middle + 1 + (i + 1) % sides, Vector3.back);
+            return CreatePart(parent, name, new Vector3(0f, 0f, -z), shape, material);
         }
 
-        Transform CreatePart(Transform parent, string name, Vector3 position, MeshBuilder builder, Material material)
+        Transform CreatePart(Transform parent, string name, Vector3 position, MeshBuilder shape, Material material)
         {
-            var go = new GameObject(name) { layer = gameObject.layer };
-            go.transform.SetParent(parent, false);
+            var go = CreateChild(parent, name);
             go.transform.localPosition = position;
 
             var mesh = new Mesh { name = name };
-            builder.WriteTo(mesh);
+            shape.WriteTo(mesh);
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
             go.AddComponent<MeshRenderer>().sharedMaterial = material;
             return go.transform;
@@ -92,15 +89,19 @@ namespace BrameNix.CoasterCreator
         protected TextMeshPro CreateText(Transform parent, string name, Vector2 position, Vector2 size, float height,
             TextAlignmentOptions alignment)
         {
-            var go = new GameObject(name) { layer = gameObject.layer };
-            go.transform.SetParent(parent, false);
-
-            var text = go.AddComponent<TextMeshPro>();
+            var text = CreateChild(parent, name).AddComponent<TextMeshPro>();
             text.rectTransform.localPosition = new Vector3(position.x, position.y, -0.002f);
             text.rectTransform.sizeDelta = size;
             text.fontSize = height / k_MetersPerPoint;
             text.alignment = alignment;
             return text;
+        }
+
+        GameObject CreateChild(Transform parent, string name)
+        {
+            var go = new GameObject(name) { layer = gameObject.layer };
+            go.transform.SetParent(parent, false);
+            return go;
         }
 
         /// <summary>The poke point in Content's space, if there is one to touch the panel.</summary>
