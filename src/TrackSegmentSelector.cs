@@ -188,7 +188,8 @@ namespace BrameNix.CoasterCreator
             while (m_Sleeves.Count > segmentCount)
             {
                 var last = m_Sleeves.Count - 1;
-                // Destroying the object leaves its mesh asset behind.
+                // Destroying the object leaves its mesh asset behind, so the mesh goes too.
+                Destroy(m_Sleeves[last].meshFilter.sharedMesh);
                 Destroy(m_Sleeves[last].gameObject);
                 m_Sleeves.RemoveAt(last);
             }

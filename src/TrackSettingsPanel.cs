@@ -70,8 +70,9 @@ namespace BrameNix.CoasterCreator
             // The bar sits below the row centre and the label above it, sharing one row.
             row.barY = -rowHeight * 0.2f;
 
+            // The label box is 0.1 m wide, from the left margin.
             row.label = CreateText(row.root, "Label", new Vector2(left + 0.05f, rowHeight * 0.22f),
-                new Vector2(k_MetersPerPoint, labelHeight * 1.5f), labelHeight,
+                new Vector2(0.1f, labelHeight * 1.5f), labelHeight,
                 TextAlignmentOptions.Left);
             row.label.text = name;
 

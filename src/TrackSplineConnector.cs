@@ -49,9 +49,10 @@ namespace BrameNix.CoasterCreator
 
             for (var i = 0; i < anchors.Length; i++)
             {
-                // Null anchors are skipped here; their slot in the cached poses stays a zero
-                // matrix.
-                if (anchors[i] != null && anchors[i].localToWorldMatrix != m_LastPoses[i])
+                // A null anchor's slot in the cached poses is a zero matrix, so an anchor destroyed
+                // since the last rebuild counts as moved.
+                var pose = anchors[i] != null ? anchors[i].localToWorldMatrix : new Matrix4x4();
+                if (pose != m_LastPoses[i])
                     return true;
             }
             return false;

@@ -187,6 +187,19 @@ namespace BrameNix.CoasterCreator.Tests
         }
 
         [Fact]
+        public void ADestroyedAnchorDropsItsKnotAtTheNextFrame()
+        {
+            var connector = Connector(Vector3.zero, new Vector3(0f, 0f, 1f), new Vector3(0f, 0f, 3f));
+            Engine.Step(0.02f);
+            Object.Destroy(connector.anchors[2].gameObject);
+
+            Engine.Step(0.02f);
+            Engine.Step(0.02f);
+
+            Assert.Equal(2, connector.GetComponent<SplineContainer>().Spline.Count);
+        }
+
+        [Fact]
         public void TrianglesFaceTheNormalGivenWhicheverOrderTheyComeIn()
         {
             var builder = new MeshBuilder();
