@@ -164,7 +164,7 @@ namespace BrameNix.CoasterCreator
             // Setting the highest slot first makes the builder allocate all five submeshes even
             // when no detail uses them, so materials keep their slot indices. Then it drops back
             // to the track slot.
-            m_Builder.Submesh = 4;
+            m_Builder.Submesh = k_MotorSlot;
             m_Builder.Submesh = k_TrackSlot;
             // With fewer than two knots there is no curve, so an empty mesh is written. Skipping
             // the write would leave the old geometry on screen.
