@@ -89,12 +89,12 @@ namespace BrameNix.CoasterCreator
                 if (m_Camera == null) m_Camera = Camera.main;
                 if (m_Camera != null)
                 {
-                    Vector3 toCamera = label.transform.position - m_Camera.transform.position;
+                    Vector3 fromCamera = label.transform.position - m_Camera.transform.position;
                     // Flattening to the horizontal keeps the label upright; the length check skips
                     // the frame when the camera is straight above or below it.
-                    toCamera.y = 0f;
-                    if (toCamera.sqrMagnitude > 1e-6f)
-                        label.transform.rotation = Quaternion.LookRotation(toCamera, Vector3.up);
+                    fromCamera.y = 0f;
+                    if (fromCamera.sqrMagnitude > 1e-6f)
+                        label.transform.rotation = Quaternion.LookRotation(fromCamera, Vector3.up);
                 }
             }
         }

@@ -54,14 +54,14 @@ namespace BrameNix.CoasterCreator
         private void OnEnable()
         {
             m_Interactable.selectEntered.AddListener(OnSelectEntered);
-            m_Interactable.hoverEntered.AddListener(OnHoverChanged);
+            m_Interactable.hoverEntered.AddListener(OnHoverEntered);
             m_Interactable.hoverExited.AddListener(OnHoverExited);
         }
 
         private void OnDisable()
         {
             m_Interactable.selectEntered.RemoveListener(OnSelectEntered);
-            m_Interactable.hoverEntered.RemoveListener(OnHoverChanged);
+            m_Interactable.hoverEntered.RemoveListener(OnHoverEntered);
             m_Interactable.hoverExited.RemoveListener(OnHoverExited);
             // Reset so the button reappears at normal size instead of still grown from a hover
             // that ended while hidden.
@@ -153,7 +153,7 @@ namespace BrameNix.CoasterCreator
             Press();
         }
 
-        private void OnHoverChanged(HoverEnterEventArgs args)
+        private void OnHoverEntered(HoverEnterEventArgs args)
         {
             // Update() eases the scale toward this target
             m_ScaleTarget = hoverScale;
