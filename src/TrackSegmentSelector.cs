@@ -288,14 +288,10 @@ namespace BrameNix.CoasterCreator
                 var lengthAxis = math.lengthsq(tangent) > 1e-8f ? (Vector3)math.normalize(tangent) : Vector3.forward;
 
                 // Across and up follow the spline's own twist
-                var plane = Vector3.Cross(up, lengthAxis);
-                var across = plane.normalized;
+                var across = Vector3.Cross(up, lengthAxis).normalized;
                 // Up parallel to the tangent gives no across axis, so world up is used instead.
                 if (across.sqrMagnitude < 1e-8f)
-                {
-                    plane = Vector3.Cross(Vector3.up, lengthAxis);
-                    across = plane.normalized;
-                }
+                    across = Vector3.Cross(Vector3.up, lengthAxis).normalized;
                 var vertical = Vector3.Cross(lengthAxis, across);
 
                 lengthwise[i] = lengthAxis;
